@@ -1,0 +1,23 @@
+using UnityEngine;
+
+namespace LaserMan
+{
+    public class Eyeball : MonoBehaviour
+    {
+        public Transform target;
+        public float minAngle;
+        public float maxAngle;
+
+        // Update is called once per frame
+        void Update()
+        {
+            var targeDelta = transform.position - target.position;
+
+            // targeDelta points from the target to the eye. The angle about the eye's forward axis
+            // is offset by 90 degrees, then clamped.
+            float signedAngle = Vector3.SignedAngle(transform.right, targeDelta, transform.forward) - 90;
+            signedAngle = Mathf.Clamp(signedAngle, minAngle, maxAngle);
+            transform.localRotation = Quaternion.Euler(0, 0, signedAngle);
+        }
+    }
+}
