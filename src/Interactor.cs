@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 using System.Collections;
 using UnityEngine;
 using TastyTools;
+using CalreFen;
 using DG.Tweening;
 using UnityEngine.UI;
 using TMPro;

@@ -1,0 +1,209 @@
+// Plain stand-in for Unity's physics, with no solver: forces change velocity, a free body moves
+// by its velocity, a jointed body keeps its place on its connected body turned to its joint's
+// target rotation, and raycasts, triggers and collisions are found from sphere and box colliders.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+
+    public struct Ray
+    {
+        public Vector3 origin, direction;
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point;
+        public float distance;
+        public Collider collider;
+    }
+
+    public class Collision
+    {
+        public Vector3 relativeVelocity;
+        public Collider collider;
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity, angularVelocity;
+        public bool isKinematic;
+        public float sleepThreshold, drag, mass = 1;
+        internal Vector3 velocityChange;
+
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            float scale = mode == ForceMode.Force ? Time.deltaTime / mass : mode == ForceMode.Acceleration ? Time.deltaTime : mode == ForceMode.Impulse ? 1 / mass : 1;
+            velocityChange += force * scale;
+        }
+    }
+
+    public class ConfigurableJoint : Component
+    {
+        public Rigidbody connectedBody;
+        public Vector3 axis = Vector3.right, secondaryAxis = Vector3.up;
+        public Quaternion targetRotation = Quaternion.identity;
+        internal Vector3 anchor;
+        internal Quaternion restRotation;
+        internal bool anchored;
+    }
+
+    public abstract class Collider : Component
+    {
+        public bool isTrigger;
+        public Vector3 center;
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        internal abstract bool Raycast(Vector3 origin, Vector3 direction, out float distance);
+    }
+
+    public class SphereCollider : Collider
+    {
+        public float radius = 0.5f;
+        internal Vector3 WorldCenter => transform.TransformPoint(center);
+
+        internal override bool Raycast(Vector3 origin, Vector3 direction, out float distance)
+        {
+            Vector3 offset = origin - WorldCenter;
+            float b = Vector3.Dot(offset, direction), c = Vector3.Dot(offset, offset) - radius * radius;
+            distance = -b - System.MathF.Sqrt(System.MathF.Max(0, b * b - c));
+            // A ray that starts inside a collider doesn't hit it, as in Unity.
+            return c > 0 && b * b - c >= 0 && distance >= 0;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 size = Vector3.one;
+
+        internal Vector3 ClosestPoint(Vector3 point)
+        {
+            Vector3 local = transform.InverseTransformPoint(point) - center, half = size / 2;
+            local = new Vector3(Mathf.Clamp(local.x, -half.x, half.x), Mathf.Clamp(local.y, -half.y, half.y), Mathf.Clamp(local.z, -half.z, half.z));
+            return transform.TransformPoint(local + center);
+        }
+
+        internal override bool Raycast(Vector3 origin, Vector3 direction, out float distance)
+        {
+            Vector3 o = transform.InverseTransformPoint(origin) - center;
+            Vector3 d = transform.InverseTransformPoint(origin + direction) - center - o;
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, hs = { size.x / 2, size.y / 2, size.z / 2 };
+            for (int i = 0; i < 3; i++)
+            {
+                if (ds[i] == 0)
+                {
+                    if (System.MathF.Abs(os[i]) > hs[i]) near = float.PositiveInfinity;
+                    continue;
+                }
+                float t1 = (-hs[i] - os[i]) / ds[i], t2 = (hs[i] - os[i]) / ds[i];
+                near = System.MathF.Max(near, System.MathF.Min(t1, t2));
+                far = System.MathF.Min(far, System.MathF.Max(t1, t2));
+            }
+            distance = near;
+            return near <= far && near >= 0;
+        }
+    }
+
+    public static class Physics
+    {
+        static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+
+        /// <summary>The nearest hit on an active collider of the mask's layers, triggers included.</summary>
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            direction = direction.normalized;
+            hitInfo = new RaycastHit { distance = maxDistance };
+            foreach (var collider in Object.FindObjectsOfType<Collider>())
+            {
+                if ((layerMask & (1 << collider.gameObject.layer)) != 0 && collider.Raycast(origin, direction, out float distance) && distance <= hitInfo.distance)
+                    hitInfo = new RaycastHit { collider = collider, distance = distance, point = origin + direction * distance };
+            }
+            return hitInfo.collider != null;
+        }
+
+        internal static void Step(float deltaTime)
+        {
+            foreach (var body in Object.FindObjectsOfType<Rigidbody>())
+            {
+                var joint = body.GetComponent<ConfigurableJoint>();
+                if (!body.isKinematic)
+                {
+                    body.velocity = (body.velocity + body.velocityChange) / (1 + body.drag * deltaTime);
+                    if (joint?.connectedBody != null) Follow(body, joint, deltaTime);
+                    else body.transform.position += body.velocity * deltaTime;
+                }
+                body.velocityChange = Vector3.zero;
+            }
+            FindContacts();
+        }
+
+        /// <summary>Keeps the body's place on its connected body, turned about the joint's axis as far
+        /// as the target rotation turns about joint space's X; like Unity's drive, the turn is inverse.</summary>
+        static void Follow(Rigidbody body, ConfigurableJoint joint, float deltaTime)
+        {
+            Transform connected = joint.connectedBody.transform, own = body.transform;
+            if (!joint.anchored)
+            {
+                joint.anchored = true;
+                joint.anchor = Quaternion.Inverse(connected.rotation) * (own.position - connected.position);
+                joint.restRotation = Quaternion.Inverse(connected.rotation) * own.rotation;
+            }
+            Quaternion target = joint.targetRotation;
+            float angle = 2 * System.MathF.Atan2(target.x, target.w) * Mathf.Rad2Deg;
+            Vector3 before = own.position;
+            own.position = connected.position + connected.rotation * joint.anchor;
+            own.rotation = connected.rotation * joint.restRotation * Quaternion.AngleAxis(-angle, joint.axis);
+            body.velocity = (own.position - before) / deltaTime;
+        }
+
+        static void FindContacts()
+        {
+            var colliders = Object.FindObjectsOfType<Collider>();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < colliders.Length; i++)
+            {
+                for (int j = i + 1; j < colliders.Length; j++)
+                {
+                    Collider a = colliders[i], b = colliders[j];
+                    Rigidbody bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
+                    if (bodyA == bodyB || (a.isTrigger && b.isTrigger) || !Touch(a, b) || Connected(bodyA, bodyB) || Connected(bodyB, bodyA)) continue;
+                    now.Add((a, b));
+                    if (touching.Contains((a, b))) continue;
+                    if (a.isTrigger) Message(a, "OnTriggerEnter", b);
+                    else if (b.isTrigger) Message(b, "OnTriggerEnter", a);
+                    else
+                    {
+                        Vector3 relative = (bodyA?.velocity ?? Vector3.zero) - (bodyB?.velocity ?? Vector3.zero);
+                        Message(a, "OnCollisionEnter", new Collision { relativeVelocity = relative, collider = b });
+                        Message(b, "OnCollisionEnter", new Collision { relativeVelocity = -relative, collider = a });
+                    }
+                }
+            }
+            touching = now;
+        }
+
+        /// <summary>Unity lets no collision happen between the two bodies of a joint.</summary>
+        static bool Connected(Rigidbody body, Rigidbody other) => body != null && body.GetComponent<ConfigurableJoint>()?.connectedBody == other;
+
+        static bool Touch(Collider a, Collider b)
+        {
+            if (a is BoxCollider) (a, b) = (b, a);
+            if (a is not SphereCollider sphere) return false;
+            Vector3 c = sphere.WorldCenter;
+            if (b is SphereCollider other) return (other.WorldCenter - c).magnitude < sphere.radius + other.radius;
+            return b is BoxCollider box && (box.ClosestPoint(c) - c).magnitude < sphere.radius;
+        }
+
+        static void Message(Collider target, string methodName, object argument)
+        {
+            foreach (var behaviour in target.gameObject.components.OfType<Behaviour>()) PlayerLoop.Call(behaviour, methodName, argument);
+        }
+
+        internal static void Clear() => touching.Clear();
+    }
+}
