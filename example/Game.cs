@@ -17,6 +17,7 @@ namespace LaserMan.Example
     {
         public static void Start()
         {
+            PlayerLoop.Launch();
             Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
             SceneManager.Register("Main", Scene.Build);
             SceneManager.LoadScene("Main");

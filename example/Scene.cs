@@ -20,7 +20,7 @@ namespace LaserMan.Example
         static GameObject Make(string name, Transform parent, Vector3 localPosition, params Type[] components)
         {
             var gameObject = new GameObject(name, components);
-            gameObject.transform.SetParent(parent, false);
+            gameObject.transform.SetParent(parent);
             gameObject.transform.localPosition = localPosition;
             return gameObject;
         }

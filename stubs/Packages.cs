@@ -146,8 +146,6 @@ namespace DG.Tweening
                 if (tween.complete) running.Remove(tween);
             }
         }
-
-        internal static void Clear() => running.Clear();
     }
 
     public static class ShortcutExtensions

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Impulse }
 
     public struct Ray
     {
@@ -24,21 +24,17 @@ namespace UnityEngine
     public class Collision
     {
         public Vector3 relativeVelocity;
-        public Collider collider;
     }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
         public bool isKinematic;
-        public float sleepThreshold, drag, mass = 1;
+        public float sleepThreshold, drag;
         internal Vector3 velocityChange;
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            float scale = mode == ForceMode.Force ? Time.deltaTime / mass : mode == ForceMode.Acceleration ? Time.deltaTime : mode == ForceMode.Impulse ? 1 / mass : 1;
-            velocityChange += force * scale;
-        }
+        /// <summary>On a mass of 1: a force acts over the step, an impulse at once.</summary>
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => velocityChange += force * (mode == ForceMode.Force ? Time.deltaTime : 1);
     }
 
     public class ConfigurableJoint : Component
@@ -128,25 +124,33 @@ namespace UnityEngine
 
         internal static void Step(float deltaTime)
         {
-            foreach (var body in Object.FindObjectsOfType<Rigidbody>())
+            var bodies = Object.FindObjectsOfType<Rigidbody>();
+            var before = bodies.Select(b => b.transform.position).ToArray();
+            foreach (var body in bodies)
             {
                 var joint = body.GetComponent<ConfigurableJoint>();
                 if (!body.isKinematic)
                 {
                     body.velocity = (body.velocity + body.velocityChange) / (1 + body.drag * deltaTime);
-                    if (joint?.connectedBody != null) Follow(body, joint, deltaTime);
+                    if (joint?.connectedBody != null) Follow(body.transform, joint);
                     else body.transform.position += body.velocity * deltaTime;
                 }
                 body.velocityChange = Vector3.zero;
+            }
+            // A jointed body moves with its connected body, so its velocity is what it moved.
+            for (int i = 0; i < bodies.Length; i++)
+            {
+                if (!bodies[i].isKinematic && bodies[i].GetComponent<ConfigurableJoint>()?.connectedBody != null)
+                    bodies[i].velocity = (bodies[i].transform.position - before[i]) / deltaTime;
             }
             FindContacts();
         }
 
         /// <summary>Keeps the body's place on its connected body, turned about the joint's axis as far
         /// as the target rotation turns about joint space's X; like Unity's drive, the turn is inverse.</summary>
-        static void Follow(Rigidbody body, ConfigurableJoint joint, float deltaTime)
+        static void Follow(Transform own, ConfigurableJoint joint)
         {
-            Transform connected = joint.connectedBody.transform, own = body.transform;
+            Transform connected = joint.connectedBody.transform;
             if (!joint.anchored)
             {
                 joint.anchored = true;
@@ -155,10 +159,8 @@ namespace UnityEngine
             }
             Quaternion target = joint.targetRotation;
             float angle = 2 * System.MathF.Atan2(target.x, target.w) * Mathf.Rad2Deg;
-            Vector3 before = own.position;
             own.position = connected.position + connected.rotation * joint.anchor;
             own.rotation = connected.rotation * joint.restRotation * Quaternion.AngleAxis(-angle, joint.axis);
-            body.velocity = (own.position - before) / deltaTime;
         }
 
         static void FindContacts()
@@ -171,6 +173,8 @@ namespace UnityEngine
                 {
                     Collider a = colliders[i], b = colliders[j];
                     Rigidbody bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
+                    // An object deactivated by an earlier message of this step gets no more.
+                    if (!a.gameObject.activeInHierarchy || !b.gameObject.activeInHierarchy) continue;
                     if (bodyA == bodyB || (a.isTrigger && b.isTrigger) || !Touch(a, b) || Connected(bodyA, bodyB) || Connected(bodyB, bodyA)) continue;
                     now.Add((a, b));
                     if (touching.Contains((a, b))) continue;
@@ -179,8 +183,8 @@ namespace UnityEngine
                     else
                     {
                         Vector3 relative = (bodyA?.velocity ?? Vector3.zero) - (bodyB?.velocity ?? Vector3.zero);
-                        Message(a, "OnCollisionEnter", new Collision { relativeVelocity = relative, collider = b });
-                        Message(b, "OnCollisionEnter", new Collision { relativeVelocity = -relative, collider = a });
+                        Message(a, "OnCollisionEnter", new Collision { relativeVelocity = relative });
+                        Message(b, "OnCollisionEnter", new Collision { relativeVelocity = -relative });
                     }
                 }
             }
@@ -203,7 +207,5 @@ namespace UnityEngine
         {
             foreach (var behaviour in target.gameObject.components.OfType<Behaviour>()) PlayerLoop.Call(behaviour, methodName, argument);
         }
-
-        internal static void Clear() => touching.Clear();
     }
 }
