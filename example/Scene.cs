@@ -17,7 +17,7 @@ namespace LaserMan.Example
     {
         public const int LimbLayer = 8, FloorLayer = 9, LaserTargetLayer = 10;
 
-        static GameObject Make(string name, Transform parent, Vector3 localPosition, params Type[] components)
+        static GameObject Make(string name, Transform parent, Vector3 localPosition = default, params Type[] components)
         {
             var gameObject = new GameObject(name, components);
             gameObject.transform.SetParent(parent);
@@ -25,7 +25,7 @@ namespace LaserMan.Example
             return gameObject;
         }
 
-        static T Make<T>(string name, Transform parent, Vector3 localPosition) where T : Component =>
+        static T Make<T>(string name, Transform parent, Vector3 localPosition = default) where T : Component =>
             Make(name, parent, localPosition, typeof(T)).GetComponent<T>();
 
         static GameObject Hidden(GameObject gameObject)
@@ -65,17 +65,15 @@ namespace LaserMan.Example
             return box;
         }
 
-        static Button Button(string name, Transform parent) => Make(name, parent, Vector3.zero, typeof(RectTransform), typeof(Button)).GetComponent<Button>();
-        static RectTransform Rect(string name, Transform parent, Vector3 localPosition) => (RectTransform)Make(name, parent, localPosition, typeof(RectTransform)).transform;
-        static T Ui<T>(string name, Transform parent) where T : Component => Make(name, parent, Vector3.zero, typeof(RectTransform), typeof(T)).GetComponent<T>();
+        static RectTransform Rect(string name, Transform parent, Vector3 localPosition = default) => (RectTransform)Make(name, parent, localPosition, typeof(RectTransform)).transform;
 
         public static void Build()
         {
-            Make<EventSystem>("EventSystem", null, Vector3.zero);
+            Make<EventSystem>("EventSystem", null);
             Box("Floor", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 10), FloorLayer, false);
 
             // The figure, facing the camera, with its root in the middle and its limbs on joints.
-            var man = Make<Man>("LaserMan", null, Vector3.zero);
+            var man = Make<Man>("LaserMan", null);
             var root = Body("Root", man.transform, new Vector3(0, 1.1f, 0), Vector3.zero, 0.3f);
             root.drag = 1;
             var head = Limb("Head", root, new Vector3(0, 0.3f, 0), new Vector3(0, 0.2f, 0), 0.15f, -45, 45);
@@ -107,10 +105,10 @@ namespace LaserMan.Example
             laser.target = Box("LaserTarget", new Vector3(12, 1.9f, 0), new Vector3(0.2f, 0.5f, 0.5f), LaserTargetLayer, false);
             laser.mask = 1 << LimbLayer | 1 << LaserTargetLayer;
             (laser.triggerTime, laser.alarmTime, laser.cooldown) = (0.3f, 0.5f, 2);
-            laser.beamTransform = Make("Beam", laser.transform, Vector3.zero).transform;
-            laser.beamHitTransform = Make("BeamHit", null, Vector3.zero).transform;
-            laser.lightnings = new[] { Hidden(Make("Lightning", laser.transform, Vector3.zero)) };
-            laser.lightningEnds = new[] { Make("LightningEnd", laser.lightnings[0].transform, Vector3.zero).transform };
+            laser.beamTransform = Make("Beam", laser.transform).transform;
+            laser.beamHitTransform = Make("BeamHit", null).transform;
+            laser.lightnings = new[] { Hidden(Make("Lightning", laser.transform)) };
+            laser.lightningEnds = new[] { Make("LightningEnd", laser.lightnings[0].transform).transform };
 
             // The case with the statue, and the broken case that replaces it.
             var brokenCase = Hidden(Make("BrokenCase", null, new Vector3(8, 1, 0)));
@@ -146,61 +144,61 @@ namespace LaserMan.Example
             (cameraController.moveSmoothTime, cameraController.heightSmoothTime, cameraController.minPitch, cameraController.maxPitch) = (0.3f, 0.3f, -20, 40);
             (cameraController.floorCastHeight, cameraController.floorMask) = (10, 1 << FloorLayer);
 
-            var sounds = Make<SoundManager>("SoundManager", null, Vector3.zero);
+            var sounds = Make<SoundManager>("SoundManager", null);
             sounds.audioSource = sounds.gameObject.AddComponent<AudioSource>();
             sounds.sounds = new[] { ("BodyHit", 0.5f), ("CaseSmash", 1f), ("Shock", 0.8f), ("Shock Mouth", 0.6f) }.Select(s => new Sound { name = s.Item1, volume = s.Item2, clip = new AudioClip { name = s.Item1 } }).ToArray();
 
             // The angle indicator stands at the held limb: its ring of 36 ticks shows the limb's arc.
-            var angleIndicator = Make("AngleIndicator", null, Vector3.zero);
-            var segmented = Make<AngleIndicatorSegmented>("Segmented", angleIndicator.transform, Vector3.zero);
-            segmented.parent = Make("Ring", segmented.transform, Vector3.zero).transform;
-            for (int i = 0; i < 36; i++) Make("Tick", segmented.parent, Vector3.zero);
+            var angleIndicator = Make("AngleIndicator", null);
+            var segmented = Make<AngleIndicatorSegmented>("Segmented", angleIndicator.transform);
+            segmented.parent = Make("Ring", segmented.transform).transform;
+            for (int i = 0; i < 36; i++) Make("Tick", segmented.parent);
 
             // The overlay canvas, in screen pixels around its centre.
             var canvas = Rect("Canvas", null, new Vector3(Screen.width / 2f, Screen.height / 2f, 0));
-            var interactor = Make<Interactor>("Interactor", null, Vector3.zero);
+            var interactor = Make<Interactor>("Interactor", null);
             interactor.laserMan = man;
             (interactor.interactionMask, interactor.hoverBuffer, interactor.cameraController) = (1 << LimbLayer, 0.2f, cameraController);
-            interactor.handCursor = Rect("HandCursor", canvas, Vector3.zero);
-            (interactor.handPoint, interactor.handOpen, interactor.handClosed, interactor.cameraCursor) = (Ui<Image>("Point", interactor.handCursor).gameObject,
-                Ui<Image>("Open", interactor.handCursor).gameObject, Ui<Image>("Closed", interactor.handCursor).gameObject, Ui<Image>("CameraIcon", interactor.handCursor).gameObject);
+            interactor.handCursor = Rect("HandCursor", canvas);
+            (interactor.handPoint, interactor.handOpen, interactor.handClosed, interactor.cameraCursor) = (Make<Image>("Point", interactor.handCursor).gameObject,
+                Make<Image>("Open", interactor.handCursor).gameObject, Make<Image>("Closed", interactor.handCursor).gameObject, Make<Image>("CameraIcon", interactor.handCursor).gameObject);
             interactor.angleIndicator = angleIndicator;
-            interactor.angleIndicatorSecondary = Make("Secondary", angleIndicator.transform, Vector3.zero);
-            interactor.angleIndicatorLimitMin = Make("LimitMin", angleIndicator.transform, Vector3.zero);
-            interactor.angleIndicatorLimitMax = Make("LimitMax", angleIndicator.transform, Vector3.zero);
+            interactor.angleIndicatorSecondary = Make("Secondary", angleIndicator.transform);
+            interactor.angleIndicatorLimitMin = Make("LimitMin", angleIndicator.transform);
+            interactor.angleIndicatorLimitMax = Make("LimitMax", angleIndicator.transform);
             interactor.angleIndicatorSegmented = segmented;
-            interactor.introDirector = Make<PlayableDirector>("IntroTimeline", null, Vector3.zero);
+            interactor.introDirector = Make<PlayableDirector>("IntroTimeline", null);
             interactor.introDirector.duration = 3;
-            interactor.endDirector = Make<PlayableDirector>("EndTimeline", null, Vector3.zero);
+            interactor.endDirector = Make<PlayableDirector>("EndTimeline", null);
             interactor.endDirector.duration = 4;
-            interactor.tutorialPopIns = new[] { "TutorialDrag", "TutorialCamera" }.Select(n => Hidden(Ui<TutorialPopIn>(n, canvas).gameObject).GetComponent<TutorialPopIn>()).ToArray();
-            interactor.timer = Ui<TextMeshProUGUI>("Timer", canvas);
-            interactor.screenFade = Ui<Image>("ScreenFade", canvas);
+            interactor.tutorialPopIns = new[] { "TutorialDrag", "TutorialCamera" }.Select(n => Hidden(Make<TutorialPopIn>(n, canvas).gameObject).GetComponent<TutorialPopIn>()).ToArray();
+            interactor.timer = Make<TextMeshProUGUI>("Timer", canvas);
+            interactor.screenFade = Make<Image>("ScreenFade", canvas);
             interactor.screenFade.color = new Color(0, 0, 0, 0);
             (interactor.fadeOutDelay, interactor.fadeOutTime, interactor.blackoutTime, interactor.fadeInTime) = (0.5f, 1, 1, 1);
             interactor.turnAroundPoint = turnAroundPoint;
             interactor.statue = statue;
-            interactor.creditsRoll = Make<CreditsRoll>("Credits", canvas, Vector3.zero);
-            interactor.creditsRoll.container = Rect("CreditsContainer", interactor.creditsRoll.transform, Vector3.zero);
+            interactor.creditsRoll = Make<CreditsRoll>("Credits", canvas);
+            interactor.creditsRoll.container = Rect("CreditsContainer", interactor.creditsRoll.transform);
             interactor.creditsRoll.rollSpeed = 400;
             (interactor.fadeOutDelayEnd, interactor.blackoutTimeEnd, interactor.creditsDelay, interactor.endButtonsDelay) = (1, 1, 1, 1);
-            interactor.endButtonsCG = Ui<CanvasGroup>("EndButtons", canvas);
+            interactor.endButtonsCG = Make<CanvasGroup>("EndButtons", canvas);
             (interactor.endButtonsCG.alpha, interactor.endButtonsCG.interactable, interactor.endButtonsCG.blocksRaycasts) = (0, false, false);
-            interactor.endRestartButton = Button("Restart", interactor.endButtonsCG.transform);
-            interactor.endQuitButton = Button("Quit", interactor.endButtonsCG.transform);
-            interactor.timeText = Ui<TextMeshProUGUI>("TimeText", interactor.endButtonsCG.transform);
+            interactor.endRestartButton = Make<Button>("Restart", interactor.endButtonsCG.transform);
+            interactor.endQuitButton = Make<Button>("Quit", interactor.endButtonsCG.transform);
+            interactor.timeText = Make<TextMeshProUGUI>("TimeText", interactor.endButtonsCG.transform);
             // Input stays frozen until the start screen is left.
             interactor.isFrozen = true;
 
-            var startScreen = Make<StartScreen>("StartScreen", canvas, Vector3.zero);
-            startScreen.panel = Rect("StartPanel", startScreen.transform, Vector3.zero).gameObject;
-            startScreen.startButton = Button("Start", startScreen.panel.transform);
+            var startScreen = Make<StartScreen>("StartScreen", canvas);
+            startScreen.panel = Make("StartPanel", startScreen.transform);
+            startScreen.startButton = Make<Button>("Start", startScreen.panel.transform);
 
-            var settings = Make<SettingsScreen>("SettingsScreen", canvas, Vector3.zero);
-            settings.panel = Rect("SettingsPanel", settings.transform, Vector3.zero).gameObject;
-            settings.sensitivitySlider = Ui<Slider>("Sensitivity", settings.panel.transform);
-            settings.invertCamXToggle = Ui<Toggle>("InvertX", settings.panel.transform);
-            settings.invertCamYToggle = Ui<Toggle>("InvertY", settings.panel.transform);
+            var settings = Make<SettingsScreen>("SettingsScreen", canvas);
+            settings.panel = Make("SettingsPanel", settings.transform);
+            settings.sensitivitySlider = Make<Slider>("Sensitivity", settings.panel.transform);
+            settings.invertCamXToggle = Make<Toggle>("InvertX", settings.panel.transform);
+            settings.invertCamYToggle = Make<Toggle>("InvertY", settings.panel.transform);
         }
     }
 }

@@ -40,16 +40,11 @@ namespace UnityEngine
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            float d = MathF.Sqrt(Dot(from, from) * Dot(to, to));
-            return d < 1e-15f ? 0 : MathF.Acos(Mathf.Clamp(Dot(from, to) / d, -1, 1)) * Mathf.Rad2Deg;
-        }
-
         public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
         {
-            float sign = Dot(axis, Cross(from, to)) < 0 ? -1 : 1;
-            return Angle(from, to) * sign;
+            float d = MathF.Sqrt(Dot(from, from) * Dot(to, to));
+            float angle = d < 1e-15f ? 0 : MathF.Acos(Mathf.Clamp(Dot(from, to) / d, -1, 1)) * Mathf.Rad2Deg;
+            return Dot(axis, Cross(from, to)) < 0 ? -angle : angle;
         }
 
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)

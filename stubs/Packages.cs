@@ -35,12 +35,13 @@ namespace UnityEngine.UI
         public UnityEvent onClick = new UnityEvent();
     }
 
-    public class Slider : Behaviour
+    /// <summary>A control whose value, when set, tells its listeners.</summary>
+    public class Selectable<T> : Behaviour
     {
-        float current;
-        public UnityEvent<float> onValueChanged = new UnityEvent<float>();
+        T current;
+        public UnityEvent<T> onValueChanged = new UnityEvent<T>();
 
-        public float value
+        protected T Value
         {
             get => current;
             set
@@ -51,20 +52,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Toggle : Behaviour
+    public class Slider : Selectable<float>
     {
-        bool current;
-        public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
+        public float value { get => Value; set => Value = value; }
+    }
 
-        public bool isOn
-        {
-            get => current;
-            set
-            {
-                current = value;
-                onValueChanged.Invoke(value);
-            }
-        }
+    public class Toggle : Selectable<bool>
+    {
+        public bool isOn { get => Value; set => Value = value; }
     }
 }
 

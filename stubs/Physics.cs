@@ -2,6 +2,7 @@
 // by its velocity, a jointed body keeps its place on its connected body turned to its joint's
 // target rotation, and raycasts, triggers and collisions are found from sphere and box colliders.
 using System.Collections.Generic;
+using static System.MathF;
 using System.Linq;
 
 namespace UnityEngine
@@ -64,7 +65,7 @@ namespace UnityEngine
         {
             Vector3 offset = origin - WorldCenter;
             float b = Vector3.Dot(offset, direction), c = Vector3.Dot(offset, offset) - radius * radius;
-            distance = -b - System.MathF.Sqrt(System.MathF.Max(0, b * b - c));
+            distance = -b - Sqrt(Max(0, b * b - c));
             // A ray that starts inside a collider doesn't hit it, as in Unity.
             return c > 0 && b * b - c >= 0 && distance >= 0;
         }
@@ -87,16 +88,12 @@ namespace UnityEngine
             Vector3 d = transform.InverseTransformPoint(origin + direction) - center - o;
             float near = float.NegativeInfinity, far = float.PositiveInfinity;
             float[] os = { o.x, o.y, o.z }, ds = { d.x, d.y, d.z }, hs = { size.x / 2, size.y / 2, size.z / 2 };
+            // Along an axis the ray doesn't move on, the infinities keep it between the slabs or miss.
             for (int i = 0; i < 3; i++)
             {
-                if (ds[i] == 0)
-                {
-                    if (System.MathF.Abs(os[i]) > hs[i]) near = float.PositiveInfinity;
-                    continue;
-                }
                 float t1 = (-hs[i] - os[i]) / ds[i], t2 = (hs[i] - os[i]) / ds[i];
-                near = System.MathF.Max(near, System.MathF.Min(t1, t2));
-                far = System.MathF.Min(far, System.MathF.Max(t1, t2));
+                near = Max(near, Min(t1, t2));
+                far = Min(far, Max(t1, t2));
             }
             distance = near;
             return near <= far && near >= 0;
@@ -158,7 +155,7 @@ namespace UnityEngine
                 joint.restRotation = Quaternion.Inverse(connected.rotation) * own.rotation;
             }
             Quaternion target = joint.targetRotation;
-            float angle = 2 * System.MathF.Atan2(target.x, target.w) * Mathf.Rad2Deg;
+            float angle = 2 * Atan2(target.x, target.w) * Mathf.Rad2Deg;
             own.position = connected.position + connected.rotation * joint.anchor;
             own.rotation = connected.rotation * joint.restRotation * Quaternion.AngleAxis(-angle, joint.axis);
         }
