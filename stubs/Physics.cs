@@ -123,13 +123,14 @@ namespace UnityEngine
         {
             var bodies = Object.FindObjectsOfType<Rigidbody>();
             var before = bodies.Select(b => b.transform.position).ToArray();
-            foreach (var body in bodies)
+            var joints = bodies.Select(b => b.GetComponent<ConfigurableJoint>()).Select(j => j?.connectedBody != null ? j : null).ToArray();
+            for (int i = 0; i < bodies.Length; i++)
             {
-                var joint = body.GetComponent<ConfigurableJoint>();
+                var body = bodies[i];
                 if (!body.isKinematic)
                 {
                     body.velocity = (body.velocity + body.velocityChange) / (1 + body.drag * deltaTime);
-                    if (joint?.connectedBody != null) Follow(body.transform, joint);
+                    if (joints[i] != null) Follow(body.transform, joints[i]);
                     else body.transform.position += body.velocity * deltaTime;
                 }
                 body.velocityChange = Vector3.zero;
@@ -137,8 +138,7 @@ namespace UnityEngine
             // A jointed body moves with its connected body, so its velocity is what it moved.
             for (int i = 0; i < bodies.Length; i++)
             {
-                if (!bodies[i].isKinematic && bodies[i].GetComponent<ConfigurableJoint>()?.connectedBody != null)
-                    bodies[i].velocity = (bodies[i].transform.position - before[i]) / deltaTime;
+                if (!bodies[i].isKinematic && joints[i] != null) bodies[i].velocity = (bodies[i].transform.position - before[i]) / deltaTime;
             }
             FindContacts();
         }
@@ -163,25 +163,26 @@ namespace UnityEngine
         static void FindContacts()
         {
             var colliders = Object.FindObjectsOfType<Collider>();
+            var attached = colliders.Select(c => c.attachedRigidbody).ToArray();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < colliders.Length; i++)
             {
                 for (int j = i + 1; j < colliders.Length; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    Rigidbody bodyA = a.attachedRigidbody, bodyB = b.attachedRigidbody;
+                    Rigidbody bodyA = attached[i], bodyB = attached[j];
                     // An object deactivated by an earlier message of this step gets no more.
                     if (!a.gameObject.activeInHierarchy || !b.gameObject.activeInHierarchy) continue;
                     if (bodyA == bodyB || (a.isTrigger && b.isTrigger) || !Touch(a, b) || Connected(bodyA, bodyB) || Connected(bodyB, bodyA)) continue;
                     now.Add((a, b));
                     if (touching.Contains((a, b))) continue;
-                    if (a.isTrigger) Message(a, "OnTriggerEnter", b);
-                    else if (b.isTrigger) Message(b, "OnTriggerEnter", a);
+                    if (a.isTrigger) a.gameObject.SendMessage("OnTriggerEnter", b);
+                    else if (b.isTrigger) b.gameObject.SendMessage("OnTriggerEnter", a);
                     else
                     {
                         Vector3 relative = (bodyA?.velocity ?? Vector3.zero) - (bodyB?.velocity ?? Vector3.zero);
-                        Message(a, "OnCollisionEnter", new Collision { relativeVelocity = relative });
-                        Message(b, "OnCollisionEnter", new Collision { relativeVelocity = -relative });
+                        a.gameObject.SendMessage("OnCollisionEnter", new Collision { relativeVelocity = relative });
+                        b.gameObject.SendMessage("OnCollisionEnter", new Collision { relativeVelocity = -relative });
                     }
                 }
             }
@@ -198,11 +199,6 @@ namespace UnityEngine
             Vector3 c = sphere.WorldCenter;
             if (b is SphereCollider other) return (other.WorldCenter - c).magnitude < sphere.radius + other.radius;
             return b is BoxCollider box && (box.ClosestPoint(c) - c).magnitude < sphere.radius;
-        }
-
-        static void Message(Collider target, string methodName, object argument)
-        {
-            foreach (var behaviour in target.gameObject.components.OfType<Behaviour>()) PlayerLoop.Call(behaviour, methodName, argument);
         }
     }
 }
