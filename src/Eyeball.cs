@@ -13,9 +13,9 @@ namespace LaserMan
         {
             var targeDelta = transform.position - target.position;
 
-            // targeDelta points from the target to the eye. The angle about the eye's forward axis
-            // is offset by 90 degrees, then clamped.
-            float signedAngle = Vector3.SignedAngle(transform.right, targeDelta, transform.forward) - 90;
+            // targeDelta points from the target to the eye. The angle about the eye's forward axis,
+            // from the parent's right axis as localRotation is, is offset by 90 degrees, then clamped.
+            float signedAngle = Vector3.SignedAngle(transform.parent.right, targeDelta, transform.forward) - 90;
             signedAngle = Mathf.Clamp(signedAngle, minAngle, maxAngle);
             transform.localRotation = Quaternion.Euler(0, 0, signedAngle);
         }

@@ -134,7 +134,7 @@ namespace LaserMan
             int elapsedFraction = (int)((gameTimer - Mathf.Floor(gameTimer)) * 1000);
             float dig = 0.5f;
             // Monospaced digits keep the timer text from jittering as digits change width.
-            timer.text = $"<mspace={dig}em>{elapsedMinutes}</mspace>:<mspace={dig}em>{elapsedSeconds}</mspace>.<mspace={dig}em>{elapsedFraction.ToString("000")}</mspace>";
+            timer.text = $"<mspace={dig}em>{elapsedMinutes}</mspace>:<mspace={dig}em>{elapsedSeconds.ToString("00")}</mspace>.<mspace={dig}em>{elapsedFraction.ToString("000")}</mspace>";
 
             // The timer above still updates while settings are open; input handling below does
             // not.
@@ -217,7 +217,7 @@ namespace LaserMan
             }
 
             // Releasing the button, starting a camera move or a freeze all drop the grab, so
-            // TurnAround and EndRoutine never leave a limb held.
+            // TurnAround never leaves a limb held.
             if (!Input.GetMouseButton(0) || isMovingCamera || isFrozen)
             {
                 if (activeDragTarget != null)
@@ -378,6 +378,12 @@ namespace LaserMan
             {
                 hoveredDragTarget.StopHover();
                 hoveredDragTarget = null;
+            }
+            // Update stops before it can drop the grab, so it is dropped here.
+            if (activeDragTarget != null)
+            {
+                activeDragTarget.StopGrab();
+                activeDragTarget = null;
             }
             // Play time is captured before the fades so they are not counted.
             int elapsedMinutes = Mathf.FloorToInt(gameTimer / 60);

@@ -67,7 +67,7 @@ namespace LaserMan.Tests
         public void StartScreenHoldsTheGameUntilStartIsClicked()
         {
             Play("wait 1", "mouse 20 20", "press right", "mouse 20 20", "wait 0.1", "release right");
-            Assert.Equal("0:0.000", Timer);
+            Assert.Equal("0:00.000", Timer);
             Assert.Equal(new Vector2(960, 540), HandCursor);
             Assert.Equal(Vector3.zero, Rig.localEulerAngles);
 
@@ -365,6 +365,13 @@ namespace LaserMan.Tests
             Man.GetStatue();
             Play("wait 0.1");
             Assert.All(Man.eyeballs, eye => Assert.Equal(330, eye.transform.localEulerAngles.z, 2));
+
+            // A target within the clamp range is looked at steadily, not every other frame.
+            Man.endTarget.position = Man.headTarget.transform.TransformPoint(new Vector3(0, -50, 0));
+            Play("wait 0.1");
+            Assert.All(Man.eyeballs, eye => Assert.InRange((eye.transform.localEulerAngles.z + 180) % 360, 179, 181));
+            Play("wait 0.02");
+            Assert.All(Man.eyeballs, eye => Assert.InRange((eye.transform.localEulerAngles.z + 180) % 360, 179, 181));
         }
 
         [Fact]
