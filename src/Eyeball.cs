@@ -11,11 +11,11 @@ namespace LaserMan
         // Update is called once per frame
         void Update()
         {
-            var targeDelta = transform.position - target.position;
+            var targetDelta = transform.position - target.position;
 
-            // targeDelta points from the target to the eye. The angle about the eye's forward axis,
+            // targetDelta points from the target to the eye. The angle about the eye's forward axis,
             // from the parent's right axis as localRotation is, is offset by 90 degrees, then clamped.
-            float signedAngle = Vector3.SignedAngle(transform.parent.right, targeDelta, transform.forward) - 90;
+            float signedAngle = Vector3.SignedAngle(transform.parent.right, targetDelta, transform.forward) - 90;
             signedAngle = Mathf.Clamp(signedAngle, minAngle, maxAngle);
             transform.localRotation = Quaternion.Euler(0, 0, signedAngle);
         }
