@@ -1,4 +1,3 @@
-using CalreFen;
 using UnityEngine;
 
 namespace LaserMan
@@ -19,7 +18,7 @@ namespace LaserMan
                     // Volume rises from 0 at minHit to 0.5 at a relative speed of 10 and above.
                     // With minHit 0.3, a speed of 5.15 gives 0.25.
                     float volume = Mathf.Lerp(0, 0.5f, Mathf.InverseLerp(minHit, 10, hitStrength));
-                    Simpleton<SoundManager>.i.PlaySound(soundName, volume);
+                    SoundManager.i.PlaySound(soundName, volume);
                 }
             }
         }

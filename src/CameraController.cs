@@ -1,4 +1,3 @@
-using CalreFen;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 
@@ -8,7 +7,7 @@ namespace LaserMan
     {
         public PostProcessLayer postProcessLayer;
         public PostProcessVolume postProcessVolume;
-        public float MoveSpeed => Simpleton<SettingsScreen>.i.cursorSensitivity * 0.8f;
+        public float MoveSpeed => SettingsScreen.i.cursorSensitivity * 0.8f;
         public float moveSmoothTime;
         public float heightSmoothTime;
 
@@ -44,20 +43,20 @@ namespace LaserMan
         void Update()
         {
             //First person rotation
-            if(Input.GetMouseButton(1) && !Simpleton<Interactor>.i.isFrozen && !Simpleton<SettingsScreen>.i.isOpen)
+            if(Input.GetMouseButton(1) && !Interactor.i.isFrozen && !SettingsScreen.i.isOpen)
             {
                 // Pitch is kept and clamped here rather than read back from localEulerAngles,
                 // which reports negative angles as 0–360.
-                currentPitch += Input.GetAxisRaw("Mouse Y") * MoveSpeed * (Simpleton<SettingsScreen>.i.invertCamY ? 1 : -1);
+                currentPitch += Input.GetAxisRaw("Mouse Y") * MoveSpeed * (SettingsScreen.i.invertCamY ? 1 : -1);
                 currentPitch = Mathf.Clamp(currentPitch, minPitch, maxPitch);
                 // Yaw is read back from the transform and never clamped, so the camera can turn
                 // all the way round.
-                transform.localEulerAngles = new Vector3(currentPitch, transform.localEulerAngles.y + (Input.GetAxisRaw("Mouse X") * MoveSpeed * (Simpleton<SettingsScreen>.i.invertCamX ? -1: 1)), 0);
+                transform.localEulerAngles = new Vector3(currentPitch, transform.localEulerAngles.y + (Input.GetAxisRaw("Mouse X") * MoveSpeed * (SettingsScreen.i.invertCamX ? -1: 1)), 0);
             }
 
             // The camera follows the target only during play. During the intro and after the end
             // it stays where it was put.
-            if(Simpleton<StartScreen>.i.hasStarted && !Simpleton<Interactor>.i.isInIntro && !Simpleton<Interactor>.i.endTriggered)
+            if(StartScreen.i.hasStarted && !Interactor.i.isInIntro && !Interactor.i.endTriggered)
             {
                 Vector3 floorCastOrigin = target.position;
                 // The ray starts at a fixed height over the target, so it finds the floor below

@@ -1,4 +1,3 @@
-using CalreFen;
 using UnityEngine;
 
 namespace LaserMan
@@ -16,11 +15,11 @@ namespace LaserMan
             // The broken case must be active before the broadcast, because BroadcastMessage skips
             // inactive objects.
             brokenCase.SetActive(true);
-            Simpleton<SoundManager>.i.PlaySound("CaseSmash", -1);
+            SoundManager.i.PlaySound("CaseSmash", -1);
 
             brokenCase.BroadcastMessage("Explode", SendMessageOptions.DontRequireReceiver);
 
-            Simpleton<Interactor>.i.GetStatue();
+            Interactor.i.GetStatue();
             gameObject.SetActive(false);
         }
     }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CalreFen;
 
 namespace LaserMan
 {
@@ -11,9 +10,9 @@ namespace LaserMan
             // endTriggered check keeps EndGame from running twice.
             var man = other.GetComponentInParent<Man>();
 
-            if(man != null && man.hasStatue && !Simpleton<Interactor>.i.endTriggered)
+            if(man != null && man.hasStatue && !Interactor.i.endTriggered)
             {
-                Simpleton<Interactor>.i.EndGame();
+                Interactor.i.EndGame();
             }
         }
     }

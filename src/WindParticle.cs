@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using LaserMan;
-using CalreFen;
 using UnityEngine;
 
 public class WindParticle : MonoBehaviour
@@ -32,13 +31,13 @@ public class WindParticle : MonoBehaviour
     {
         // isRunning ensures only one ParticleLoop runs while the wind blows. When the wind stops,
         // the loop is stopped.
-        if(!isRunning && Simpleton<Interactor>.i.laserMan.isWindy)
+        if(!isRunning && Interactor.i.laserMan.isWindy)
         {
             StartCoroutine(ParticleLoop());
             isRunning = true;
         }
 
-        if(isRunning && !Simpleton<Interactor>.i.laserMan.isWindy)
+        if(isRunning && !Interactor.i.laserMan.isWindy)
         {
             StopAllCoroutines();
             isRunning = false;
@@ -52,7 +51,7 @@ public class WindParticle : MonoBehaviour
         yield return new WaitForSeconds(trail.time + Random.Range(0, waitVariance));
 
         // The run is centred on the figure's x. With distance 20, the run goes from x-10 to x+10.
-        startX = Simpleton<Interactor>.i.laserMan.transform.position.x - distance * 0.5f;
+        startX = Interactor.i.laserMan.transform.position.x - distance * 0.5f;
         endX = startX + distance;
 
         //Move to start position
