@@ -132,9 +132,9 @@ namespace LaserMan
             int elapsedSeconds = Mathf.FloorToInt(gameTimer % 60);
             // Milliseconds of the current second, e.g. 75.4321 s gives 1:15.432.
             int elapsedFraction = (int)((gameTimer - Mathf.Floor(gameTimer)) * 1000);
-            float dig = 0.5f;
+            float digitWidth = 0.5f;
             // Monospaced digits keep the timer text from jittering as digits change width.
-            timer.text = $"<mspace={dig}em>{elapsedMinutes}</mspace>:<mspace={dig}em>{elapsedSeconds.ToString("00")}</mspace>.<mspace={dig}em>{elapsedFraction.ToString("000")}</mspace>";
+            timer.text = $"<mspace={digitWidth}em>{elapsedMinutes}</mspace>:<mspace={digitWidth}em>{elapsedSeconds.ToString("00")}</mspace>.<mspace={digitWidth}em>{elapsedFraction.ToString("000")}</mspace>";
 
             // The timer above still updates while settings are open; input handling below does
             // not.
@@ -302,11 +302,11 @@ namespace LaserMan
                 float offset = activeDragTarget.flipOffset ? 90 : -90;
                 angleIndicatorSecondary.transform.localRotation = Quaternion.AngleAxis(activeDragTarget.currentRotation + offset, -Vector3.forward);
 
-                angleIndicatorLimitMin.gameObject.SetActive(!activeDragTarget.unlimited);
+                angleIndicatorLimitMin.SetActive(!activeDragTarget.unlimited);
                 // The 10 degree offsets place the limit markers just outside the allowed arc.
                 angleIndicatorLimitMin.transform.localRotation = Quaternion.AngleAxis(activeDragTarget.minRotation + offset - 10, -Vector3.forward);
 
-                angleIndicatorLimitMax.gameObject.SetActive(!activeDragTarget.unlimited);
+                angleIndicatorLimitMax.SetActive(!activeDragTarget.unlimited);
                 angleIndicatorLimitMax.transform.localRotation = Quaternion.AngleAxis(activeDragTarget.maxRotation + offset + 10, -Vector3.forward);
             }
         }
@@ -314,7 +314,7 @@ namespace LaserMan
         private Vector2 ScreenToCanvasPosition(Vector2 screenPosition)
         {
             // A null camera fits a Screen Space Overlay canvas.
-            _ = RectTransformUtility.ScreenPointToLocalPointInRectangle(handCursor.parent as RectTransform, screenPosition, null, out Vector2 localPoint);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(handCursor.parent as RectTransform, screenPosition, null, out Vector2 localPoint);
             return localPoint;
         }
 
